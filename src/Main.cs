@@ -250,6 +250,34 @@ public class Main : MonoBehaviour
 
         yield return 0;
     }
+
+    /// <summary>
+    /// Opens the downloaded archive again and checks that each file of it stands in the working
+    /// folder where the unzip wrote it, with the entry's size.
+    /// </summary>
+    private void CompareIntegrityTest()
+    {
+        string differences = string.Empty;
+        using (ICSharpCode.SharpZipLib.Zip.ZipFile archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(_workingPath + "/Archive.zip"))
+        {
+            foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive)
+            {
+                FileInfo file = new FileInfo(_workingPath + "/" + Path.GetFileName(entry.Name));
+                if (entry.IsFile && (!file.Exists || file.Length != entry.Size))
+                {
+                    differences += " " + entry.Name;
+                }
+            }
+        }
+        if (differences == string.Empty)
+        {
+            SfDebug.Log("Integrity test passed");
+        }
+        else
+        {
+            SfDebug.LogError("Integrity test failed:" + differences);
+        }
+    }
     
     private void LoadObj()
     {

@@ -1,0 +1,36 @@
+// Stand-in for the NGUI widgets that Main is handed: components holding the members it sets and reads.
+using UnityEngine;
+
+public class UIInput : MonoBehaviour
+{
+    public string value = string.Empty;
+}
+
+public class UILabel : MonoBehaviour
+{
+    public string text = string.Empty;
+    public Color color = Color.white;
+}
+
+public class UISlider : MonoBehaviour
+{
+    public float value;
+}
+
+public class UISprite : MonoBehaviour
+{
+    public enum FillDirection
+    {
+        Horizontal,
+        Radial360
+    }
+
+    public FillDirection fillDirection;
+}
+
+public class UIToggle : MonoBehaviour
+{
+    public static UIToggle current;
+
+    public bool value;
+}

@@ -1,0 +1,35 @@
+// Stand-in for Unity's meshes and materials, as far as the scripts, the start and ObjReader's
+// stand-in use them.
+namespace UnityEngine;
+
+public class Mesh : Object
+{
+    public Vector3[] vertices;
+    public int[] triangles;
+}
+
+public class MeshFilter : Component
+{
+    public Mesh mesh;
+}
+
+public class MeshRenderer : Component
+{
+    public Material material;
+}
+
+public class Material : Object
+{
+    public Color color = Color.white;
+
+    public Material(string name)
+    {
+        this.name = name;
+    }
+
+    public Material(Material source)
+    {
+        name = source.name;
+        color = source.color;
+    }
+}
