@@ -141,6 +141,7 @@ public class Main : MonoBehaviour
         if (archiveWww.error != null)
         {
             SfDebug.LogError("WWW Error: " + archiveWww.error);
+            ArchiveUrl = ArchiveUrl.Substring(0, ArchiveUrl.LastIndexOf('/') + 1);
 
             // invalid code
             SetActiveCodeUi(true);
@@ -184,7 +185,7 @@ public class Main : MonoBehaviour
 
             if (theEntry.Name.ToLower().EndsWith(".obj"))
             {
-                string objPath = _workingPath + "/" + theEntry.Name;
+                string objPath = _workingPath + "/" + Path.GetFileName(theEntry.Name);
                 if (IsInsideWorkingPath(objPath))
                 {
                     _objPath = objPath;
@@ -193,7 +194,7 @@ public class Main : MonoBehaviour
             }
             else if (theEntry.Name.ToLower().EndsWith(".mtl"))
             {
-                string mtlPath = _workingPath + "/" + theEntry.Name;
+                string mtlPath = _workingPath + "/" + Path.GetFileName(theEntry.Name);
                 if (IsInsideWorkingPath(mtlPath))
                 {
                     _mtlPath = mtlPath;
@@ -238,7 +239,7 @@ public class Main : MonoBehaviour
                     }
                 }
             }
-            i += (1f / s.Length);
+            i += ((float)theEntry.CompressedSize / new FileInfo(zipName).Length);
 
             yield return 0;
         }
@@ -252,8 +253,7 @@ public class Main : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens the downloaded archive again and checks that each file of it stands in the working
-    /// folder where the unzip wrote it, with the entry's size.
+    /// Checks that each file of the archive stands, of its size, where the unzip wrote it.
     /// </summary>
     private void CompareIntegrityTest()
     {
