@@ -45,7 +45,6 @@ public class ViewerScene
         Main.CodeUi = Child("CodeUi", main);
         Main.CodeInput = Child("CodeInput", Main.CodeUi).AddComponent<UIInput>();
         Main.CodeLabel = Child("CodeLabel", Main.CodeUi).AddComponent<UILabel>();
-        Main.CodeLabel.text = "Code";
         Main.NavigationUi = Child("NavigationUi", main);
         SwitchView = Child("SwitchView", Main.NavigationUi).AddComponent<UIToggle>();
         SwitchView.value = !Main.IsStartingWithPerspectiveView;
@@ -77,17 +76,15 @@ public class ViewerScene
         return child;
     }
 
-    // Plays frames until no coroutine runs, at least one so that the screen is drawn.
+    // Plays frames until no coroutine runs, at least one; at most 1000, for a spinner left turning.
     public void Play()
     {
-        while (Engine.PlayFrame())
+        for (int frame = 0; Engine.PlayFrame() && frame < 1000; frame++)
         {
         }
     }
 
-    /// <summary>
-    /// Takes one typed line: code, switch, move, reset, token or quit, then plays frames.
-    /// </summary>
+    // Takes one typed line (code, switch, move, reset, token, quit), then plays frames.
     public void Do(string line)
     {
         string[] words = line.Split(' ', 2);

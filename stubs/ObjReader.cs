@@ -17,20 +17,6 @@ public class ObjReader : MonoBehaviour
         public string material;
         public readonly List<Vector3> vertices = new List<Vector3>();
         public readonly List<int> triangles = new List<int>();
-        readonly Dictionary<int, int> _fileToMesh = new Dictionary<int, int>();
-
-        // Turns an .obj index (1-based, or negative from the end) into this group's own vertex index.
-        public int Vertex(List<Vector3> fileVertices, int index)
-        {
-            int fileIndex = index < 0 ? fileVertices.Count + index : index - 1;
-            if (!_fileToMesh.TryGetValue(fileIndex, out int meshIndex))
-            {
-                meshIndex = vertices.Count;
-                _fileToMesh[fileIndex] = meshIndex;
-                vertices.Add(fileVertices[fileIndex]);
-            }
-            return meshIndex;
-        }
     }
 
     void Awake()
@@ -42,16 +28,9 @@ public class ObjReader : MonoBehaviour
     {
         Dictionary<string, Color> colors = new Dictionary<string, Color>();
         List<Vector3> vertices = new List<Vector3>();
-        List<Group> groups = new List<Group>();
-        Group group = null;
-        Group Current()
-        {
-            if (group == null)
-            {
-                groups.Add(group = new Group { name = Path.GetFileNameWithoutExtension(objPath) });
-            }
-            return group;
-        }
+        // Faces before any o or g line go to a group named after the file.
+        Group group = new Group { name = Path.GetFileNameWithoutExtension(objPath) };
+        List<Group> groups = new List<Group> { group };
         foreach (string[] words in Lines(objPath))
         {
             switch (words[0])
@@ -70,13 +49,19 @@ public class ObjReader : MonoBehaviour
                     groups.Add(group = new Group { name = words[1] });
                     break;
                 case "usemtl":
-                    Current().material = words[1];
+                    group.material = words[1];
                     break;
                 case "f":
-                    int[] face = words.Skip(1).Select(word => Current().Vertex(vertices, int.Parse(word.Split('/')[0]))).ToArray();
-                    for (int i = 2; i < face.Length; i++)
+                    // Each corner gets its own vertex; a polygon is cut into a fan of triangles.
+                    int first = group.vertices.Count;
+                    foreach (string word in words.Skip(1))
                     {
-                        group.triangles.AddRange(new[] { face[0], face[i - 1], face[i] });
+                        int index = int.Parse(word.Split('/')[0]);
+                        group.vertices.Add(vertices[index < 0 ? vertices.Count + index : index - 1]);
+                    }
+                    for (int i = first + 2; i < group.vertices.Count; i++)
+                    {
+                        group.triangles.AddRange(new[] { first, i - 1, i });
                     }
                     break;
             }

@@ -1,4 +1,4 @@
-// Stand-in for the NGUI widgets that Main is handed: components holding the members it sets and reads.
+// Stand-in for the NGUI widgets that Main uses: components, nothing more.
 using UnityEngine;
 
 public class UIInput : MonoBehaviour

@@ -29,9 +29,7 @@ public class WWWForm
     }
 }
 
-/// <summary>
-/// Downloads as it is made, so isDone is true at once; error holds the failure, an HTTP one among them.
-/// </summary>
+// Downloads as it is made, so isDone is true at once.
 public class WWW
 {
     public WWW(string url, WWWForm form = null)

@@ -29,7 +29,7 @@ public static class Debug
 
     static void Write(LogType logType, object message, Object context)
     {
-        Console.WriteLine(logType + ": " + message + (context != null ? " [" + context + "]" : string.Empty));
+        Console.WriteLine(logType + ": " + message + (context != null ? " [" + context.name + "]" : string.Empty));
     }
 }
 
@@ -39,7 +39,7 @@ public static class GUI
 
     public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
     {
-        return new Vector2(scrollPosition.x, Math.Max(0, Math.Min(scrollPosition.y, viewRect.height - position.height)));
+        return scrollPosition;
     }
 
     public static bool Button(Rect position, string text, GUIStyle style)

@@ -1,5 +1,4 @@
-// Stand-in for Unity's meshes and materials, as far as the scripts, the start and ObjReader's
-// stand-in use them.
+// Stand-in for Unity's meshes and materials.
 namespace UnityEngine;
 
 public class Mesh : Object

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's objects (Object, GameObject, Component, Transform, MonoBehaviour),
-// with the engine's own part that no script calls: the scene, and the frames that Engine plays.
+// Stand-in for the Unity engine's objects, with the engine's own part that no script calls: the
+// scene, and the frames that Engine plays.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,17 +14,12 @@ public class Object
 
     public static void DontDestroyOnLoad(Object target)
     {
-        // Only one scene is ever loaded here, so there is nothing to keep the object across.
+        // One scene only: nothing to keep.
     }
 
     public static T[] FindObjectsOfType<T>() where T : Object
     {
         return GameObject.s_scene.Where(o => o.activeInHierarchy).SelectMany(o => o._components).OfType<T>().ToArray();
-    }
-
-    public override string ToString()
-    {
-        return name + " (" + GetType().FullName + ")";
     }
 }
 
@@ -39,7 +34,6 @@ public class GameObject : Object
 {
     internal static readonly List<GameObject> s_scene = new List<GameObject>();
     internal readonly List<Component> _components = new List<Component>();
-    bool _active = true;
 
     public GameObject(string name)
     {
@@ -50,13 +44,13 @@ public class GameObject : Object
 
     public Transform transform { get; }
 
-    public bool activeSelf => _active;
+    public bool activeSelf { get; private set; } = true;
 
-    public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+    public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)
     {
-        _active = value;
+        activeSelf = value;
     }
 
     public T AddComponent<T>() where T : Component, new()
@@ -97,7 +91,6 @@ public class Transform : Component
 
     public void SetParent(Transform newParent)
     {
-        parent?._children.Remove(this);
         parent = newParent;
         newParent._children.Add(this);
     }
@@ -118,7 +111,7 @@ public class MonoBehaviour : Component
         Engine.Step(routine);
     }
 
-    // Calls a message by name, as Unity does; what it throws is logged, and the frame goes on.
+    // Calls a message by name; what it throws is logged, as in Unity.
     internal void Send(string methodName, params object[] args)
     {
         MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -133,9 +126,7 @@ public class MonoBehaviour : Component
     }
 }
 
-/// <summary>
-/// The engine's own part, which the host drives: a new scene, and one frame at a time.
-/// </summary>
+// The engine's own part, which the host drives.
 public static class Engine
 {
     static readonly List<IEnumerator> s_coroutines = new List<IEnumerator>();
@@ -146,10 +137,7 @@ public static class Engine
         s_coroutines.Clear();
     }
 
-    /// <summary>
-    /// Plays one frame: Awake, then Start, on the behaviours of active objects that have not had
-    /// them, one step of each coroutine, then OnGUI. Returns whether a coroutine still runs.
-    /// </summary>
+    // Plays one frame: Awake, Start (once each), a step of each coroutine, OnGUI. True while a coroutine runs.
     public static bool PlayFrame()
     {
         MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
@@ -176,7 +164,7 @@ public static class Engine
         return s_coroutines.Count > 0;
     }
 
-    // Runs a coroutine to its next yield; one that throws is logged and stops, as in Unity.
+    // Runs a coroutine to its next yield; one that throws is logged and stops.
     internal static void Step(IEnumerator routine)
     {
         try

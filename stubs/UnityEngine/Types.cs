@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's value types, enums and small statics that the scripts use.
+// Stand-in for Unity's value types, enums and small statics.
 using System;
 
 namespace UnityEngine;
