@@ -151,9 +151,10 @@ public static class Engine
             behaviour._started = true;
             behaviour.Send("Start");
         }
-        foreach (IEnumerator routine in s_coroutines.ToArray())
+        IEnumerator[] running = s_coroutines.ToArray();
+        s_coroutines.Clear();
+        foreach (IEnumerator routine in running)
         {
-            s_coroutines.Remove(routine);
             Step(routine);
         }
         GUI.buttons.Clear();
