@@ -70,12 +70,9 @@ public class ObjReader : MonoBehaviour
         {
             GameObject model = new GameObject(g.name);
             model.AddComponent<MeshFilter>().mesh = new Mesh { vertices = g.vertices.ToArray(), triangles = g.triangles.ToArray() };
-            Material material = new Material(standardMaterial);
-            if (g.material != null && colors.TryGetValue(g.material, out Color color))
-            {
-                material = new Material(color.a < 1 ? transparentMaterial : standardMaterial) { name = g.material, color = color };
-            }
-            model.AddComponent<MeshRenderer>().material = material;
+            model.AddComponent<MeshRenderer>().material = g.material != null && colors.TryGetValue(g.material, out Color color)
+                ? new Material(color.a < 1 ? transparentMaterial : standardMaterial) { name = g.material, color = color }
+                : new Material(standardMaterial);
             return model;
         }).ToArray();
     }
