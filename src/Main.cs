@@ -57,7 +57,7 @@ public class Main : MonoBehaviour
         // custom URL scheme
         string url = string.Empty;
         url = CustomUrlSchemeAndroid.GetLaunchedUrl();
-        if (!string.IsNullOrEmpty(url))
+        if (!string.IsNullOrEmpty(url) && url.Contains("="))
         {
             SfDebug.Log("PlayerPrefs > URL" + url);
             string[] splitUrl = url.Split('=');
@@ -167,7 +167,7 @@ public class Main : MonoBehaviour
     {
         int progress = 0;
 
-        ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipName));
+        using ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipName));
         LoadingStepLabel.text = "Unzipping";
         ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
         float i = 0f;
@@ -185,7 +185,7 @@ public class Main : MonoBehaviour
 
             if (theEntry.Name.ToLower().EndsWith(".obj"))
             {
-                string objPath = _workingPath + "/" + Path.GetFileName(theEntry.Name);
+                string objPath = _workingPath + "/" + theEntry.Name;
                 if (IsInsideWorkingPath(objPath))
                 {
                     _objPath = objPath;
@@ -194,7 +194,7 @@ public class Main : MonoBehaviour
             }
             else if (theEntry.Name.ToLower().EndsWith(".mtl"))
             {
-                string mtlPath = _workingPath + "/" + Path.GetFileName(theEntry.Name);
+                string mtlPath = _workingPath + "/" + theEntry.Name;
                 if (IsInsideWorkingPath(mtlPath))
                 {
                     _mtlPath = mtlPath;
@@ -218,9 +218,9 @@ public class Main : MonoBehaviour
                 }
             }
 
-            if (fileName != string.Empty)
+            if (fileName != string.Empty && IsInsideWorkingPath(_workingPath + "/" + theEntry.Name))
             {
-                string fileNamePath = _workingPath + "/" + fileName;
+                string fileNamePath = _workingPath + "/" + theEntry.Name;
                 using (FileStream streamWriter = File.Create(fileNamePath))
                 {
                     int bufferSize = 2048;
@@ -262,7 +262,7 @@ public class Main : MonoBehaviour
         {
             foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in archive)
             {
-                FileInfo file = new FileInfo(_workingPath + "/" + Path.GetFileName(entry.Name));
+                FileInfo file = new FileInfo(_workingPath + "/" + entry.Name);
                 if (entry.IsFile && (!file.Exists || file.Length != entry.Size))
                 {
                     differences += " " + entry.Name;

@@ -90,7 +90,7 @@ public class ViewerTests
             Directory.Delete(escaped);
         }
 
-        new ViewerScene(Archive("../escaped/", string.Empty, "a/notes.txt", "1", "b/notes.txt", "22", "m.obj", c_obj), c_link);
+        new ViewerScene(Archive("../escaped/", string.Empty, "a/notes.txt", "1", "b/notes.txt", "22", "a/notes.txt", "333", "m.obj", c_obj), c_link);
 
         Assert.False(Directory.Exists(escaped));
         Assert.Contains(("Integrity test failed: a/notes.txt", Color.red), GUI.buttons);
