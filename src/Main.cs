@@ -218,9 +218,9 @@ public class Main : MonoBehaviour
                 }
             }
 
-            if (fileName != string.Empty && IsInsideWorkingPath(_workingPath + "/" + theEntry.Name))
+            string fileNamePath = _workingPath + "/" + theEntry.Name;
+            if (fileName != string.Empty && IsInsideWorkingPath(fileNamePath))
             {
-                string fileNamePath = _workingPath + "/" + theEntry.Name;
                 using (FileStream streamWriter = File.Create(fileNamePath))
                 {
                     int bufferSize = 2048;
