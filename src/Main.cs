@@ -55,8 +55,7 @@ public class Main : MonoBehaviour
         SetActiveFirstPersonController(false);
 
         // custom URL scheme
-        string url = string.Empty;
-        url = CustomUrlSchemeAndroid.GetLaunchedUrl();
+        string url = CustomUrlSchemeAndroid.GetLaunchedUrl();
         if (!string.IsNullOrEmpty(url) && url.Contains("="))
         {
             SfDebug.Log("PlayerPrefs > URL" + url);
