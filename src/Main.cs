@@ -169,7 +169,7 @@ public class Main : MonoBehaviour
         using ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(zipName));
         LoadingStepLabel.text = "Unzipping";
         ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
-        float i = 0f;
+        float unzippedShare = 0f;
         while ((theEntry = s.GetNextEntry()) != null)
         {
             if (theEntry.IsDirectory)
@@ -204,7 +204,7 @@ public class Main : MonoBehaviour
             string directoryName = Path.GetDirectoryName(theEntry.Name);
             string fileName = Path.GetFileName(theEntry.Name);
 
-            progress = Mathf.FloorToInt(100 * i);
+            progress = Mathf.FloorToInt(100 * unzippedShare);
             LoadingProgressBar.value = progress / 100f;
 
             if (directoryName.Length > 0)
@@ -238,7 +238,7 @@ public class Main : MonoBehaviour
                     }
                 }
             }
-            i += ((float)theEntry.CompressedSize / new FileInfo(zipName).Length);
+            unzippedShare += ((float)theEntry.CompressedSize / new FileInfo(zipName).Length);
 
             yield return 0;
         }
